@@ -3,12 +3,9 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
 using Android.Media;
-using Android.Media.Audiofx;
 using Android.OS;
-using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Java.Lang;
 
 namespace SequencerAndroid {
 	/// <summary>

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Media;
-using Android.Util;
 
 namespace SequencerAndroid {
 	/// <summary>

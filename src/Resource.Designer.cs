@@ -85,25 +85,25 @@ namespace SequencerAndroid
 		{
 			
 			// aapt resource value: 0x7F070004
-			public const int btnCredits = 2131165188;
+			public const int buttonCredits = 2131165188;
 			
 			// aapt resource value: 0x7F070005
-			public const int btnHelp = 2131165189;
+			public const int buttonHelp = 2131165189;
 			
 			// aapt resource value: 0x7F070003
-			public const int btnLoadSequencer = 2131165187;
+			public const int buttonStartSequencer = 2131165187;
 			
 			// aapt resource value: 0x7F070008
 			public const int btnSaveSequence = 2131165192;
 			
 			// aapt resource value: 0x7F070010
-			public const int ddlBlockCounts = 2131165200;
+			public const int blocksSpinner = 2131165200;
 			
 			// aapt resource value: 0x7F07000D
-			public const int ddlHighlightColors = 2131165197;
+			public const int highlightSpinner = 2131165197;
 			
 			// aapt resource value: 0x7F070011
-			public const int ddlStepEditMode = 2131165201;
+			public const int stepEditModeSpinner = 2131165201;
 			
 			// aapt resource value: 0x7F07000B
 			public const int linearLayout1 = 2131165195;
@@ -129,6 +129,15 @@ namespace SequencerAndroid
 			// aapt resource value: 0x7F07000F
 			public const int textView3 = 2131165199;
 			
+			// aapt resource value: 0x7F070014
+			public const int tvFont = 2131165204;
+			
+			// aapt resource value: 0x7F070012
+			public const int tvRateThisApp = 2131165202;
+			
+			// aapt resource value: 0x7F070013
+			public const int tvSequencerActivity = 2131165203;
+			
 			// aapt resource value: 0x7F070000
 			public const int tvDrumkitMention = 2131165184;
 			
@@ -152,25 +161,25 @@ namespace SequencerAndroid
 		{
 			
 			// aapt resource value: 0x7F030000
-			public const int Credits = 2130903040;
+			public const int CreditsLayout = 2130903040;
 			
 			// aapt resource value: 0x7F030001
-			public const int Game = 2130903041;
+			public const int MainView = 2130903041;
 			
 			// aapt resource value: 0x7F030002
-			public const int Help = 2130903042;
+			public const int HelpLayout = 2130903042;
 			
 			// aapt resource value: 0x7F030003
-			public const int LoadSequence = 2130903043;
+			public const int LoadSequenceLayout = 2130903043;
 			
 			// aapt resource value: 0x7F030004
-			public const int Main = 2130903044;
+			public const int MainLayout = 2130903044;
 			
 			// aapt resource value: 0x7F030005
-			public const int SaveSequence = 2130903045;
+			public const int SaveSequenceLayout = 2130903045;
 			
 			// aapt resource value: 0x7F030006
-			public const int Settings = 2130903046;
+			public const int SettingsLayout = 2130903046;
 			
 			static Layout()
 			{
@@ -208,6 +217,30 @@ namespace SequencerAndroid
 			
 			// aapt resource value: 0x7F050007
 			public const int textMain = 2130968583;
+			
+			// aapt resource value: 0x7F050008
+			public const int textRateThisApp = 2131034120;
+			
+			// aapt resource value: 0x7F050009
+			public const int textSequencerActivity = 2131034121;
+			
+			// aapt resource value: 0x7F05000A
+			public const int textFont = 2131034122;
+			
+			// aapt resource value: 0x7F05000B
+			public const int textHighlightColor = 2131034123;
+			
+			// aapt resource value: 0x7F05000C
+			public const int textBlocks = 2131034124;
+			
+			// aapt resource value: 0x7F05000D
+			public const int textStepEditMode = 2131034125;
+			
+			// aapt resource value: 0x7F05000E
+			public const int textSequenceName = 2131034126;
+			
+			// aapt resource value: 0x7F05000F
+			public const int btnSaveSequenceText = 2131034127;
 			
 			static String()
 			{

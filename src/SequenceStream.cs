@@ -572,7 +572,7 @@ namespace SequencerAndroid
                                 _activeStep.FilterState.LowpassBuffer3,
                                 _activeStep.FilterState.LowpassBuffer4);
 
-                            if (_activeStep.Channel.SoundMode == SoundMode.Sound)
+                            if (_activeStep.Channel.SoundMode == SoundMode.Sample)
                             {
                                 if (_activeStep.Step.Modified == true
                                     && ModifiedSoundSamples.Samples.ContainsKey(_activeStep.Step.SampleKey) == true)
@@ -871,7 +871,7 @@ namespace SequencerAndroid
                 {
                     if (step.Active == true)
                     {
-                        if (channel.SoundMode == SoundMode.Sound)
+                        if (channel.SoundMode == SoundMode.Sample)
                         {
                             // Length is given in bytes: the sample count of the base data times 2.
                             SequenceStreamStep streamStep = new SequenceStreamStep(step, _nextStepBytes, step.Sample.BaseAudioData.Length * 2, channel);

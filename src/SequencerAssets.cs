@@ -11,7 +11,6 @@ namespace SequencerAndroid
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Media;
     using Microsoft.Xna.Framework.Input;
-    using Microsoft.Xna.Framework.Storage;
     using Microsoft.Xna.Framework.Content;
 
     #endregion

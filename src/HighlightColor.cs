@@ -1,0 +1,11 @@
+namespace SequencerAndroid
+{
+    public enum HighlightColor
+    {
+        Cyan,
+        BrightGreen,
+        Magenta,
+        Orange,
+        Red
+    }
+}

@@ -1,0 +1,9 @@
+namespace SequencerAndroid
+{
+    public enum LfoTarget
+    {
+        None,
+        Pitch,
+        Volume
+    }
+}

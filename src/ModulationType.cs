@@ -1,0 +1,8 @@
+namespace SequencerAndroid
+{
+    public enum ModulationType
+    {
+        Sine,
+        Triangle
+    }
+}

@@ -1,0 +1,8 @@
+namespace SequencerAndroid
+{
+    public enum SoundMode
+    {
+        Sample,
+        Synth
+    }
+}

@@ -1,0 +1,7 @@
+namespace SequencerAndroid
+{
+    public enum TimingBarMode
+    {
+        Step
+    }
+}

@@ -1,0 +1,33 @@
+namespace SequencerAndroid
+{
+    public enum WaveType
+    {
+        None,
+        Sine,
+        Sawtooth,
+        Square,
+        Triangular,
+        Pulse,
+        AlternatingSawSquare,
+        Angular,
+        Log,
+        InverseLog,
+        ThirdLog,
+        SampleAndHold,
+        SineHarmonics,
+        SineBitcrushed,
+        SinePlusDoubleSine,
+        ThreeSine,
+        TwoSineTanh,
+        TwoSineIncreasing,
+        SquareSineSaw,
+        SineHalfDelayed,
+        SineDoubleInvertedCenter,
+        SquareDoubleSloped,
+        SineInvertedCenter,
+        SineDistorted,
+        SineTremoloDecay,
+        SineInvertedDistorted,
+        SawtoothDoubleInvertedIncreasing
+    }
+}
