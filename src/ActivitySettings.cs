@@ -82,6 +82,7 @@ namespace SequencerAndroid {
 				else if (highlightItem == "red") highlight = HighlightColor.Red;
 			}
 			SequencerSettings.HighlightColor = highlight;
+			SequencerSettings.SaveSettings();
 		}
 		
 		void GetStepEditMode() {
@@ -95,6 +96,7 @@ namespace SequencerAndroid {
 				else if (editItem == "slider") stepEditMode = StepEditMode.Slider;
 			}
 			SequencerSettings.StepEditMode = stepEditMode;
+			SequencerSettings.SaveSettings();
 		}
 		
 		void GetBlockCount() {

@@ -364,15 +364,13 @@ namespace SequencerAndroid
         }
 
         /// <summary>
-        /// Two step blocks are queued up front so the first mix already has upcoming steps
-        /// scheduled ahead of the write position.
+        /// The first step is queued up front. A queued step sounds from the next mixed block on,
+        /// so each later step is queued once the write position reaches its start.
         /// </summary>
         public void InitializeStream()
         {
             _activeStreamSteps = new List<SequenceStreamStep>();
 
-            // always initialize the queue with two blocks
-            AddSampleBlock();
             AddSampleBlock();
         }
 
@@ -821,7 +819,7 @@ namespace SequencerAndroid
             );
 
             // add sample blocks as the buffer has gone through the queue
-            while (_audioBufferPosition >= _nextStepBytes - _stepSizeBytes)
+            while (_audioBufferPosition >= _nextStepBytes)
             {
                 AddSampleBlock();
             }

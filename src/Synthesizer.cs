@@ -137,6 +137,9 @@ namespace SequencerAndroid
 			_streamSettings.BytesPerMillisecond = 88.2;
 
 			_audioCache = new AudioCache();
+			// Gives the cache its range for the starting envelope; ApplyPreset and the sliders
+			// only change the envelope's values.
+			SetEnvelope(_envelope);
 			
 			
 			AddOscillator("Osc 1");
