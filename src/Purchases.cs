@@ -40,8 +40,12 @@ namespace SequencerAndroid
             }
         }
 
+        /// <summary>
+        /// Asks the store whether the pack is owned.
+        /// </summary>
         public static void PollLicenseInfo()
         {
+            _proPack = Store.BillingService.IsOwned(_proPackKey);
         }
 
 

@@ -25,6 +25,9 @@ public static class TestApp
         ModifiedSoundSamples.Initialize();
         AddSample("Kick 1", Click(2000));
         AddSample("Snare 2", Click(2000));
+        Tools.DisplayWidth = 800;
+        Tools.DisplayHeight = 480;
+        SequencerAssets.LoadContent(new Microsoft.Xna.Framework.Content.ContentManager());
         _initialized = true;
     }
 
