@@ -321,8 +321,9 @@ namespace Android.App
                 {
                     foreach (var record in window.Game.GraphicsDevice.LastFrame)
                     {
-                        output.AppendLine(string.Format(CultureInfo.InvariantCulture, "  {0} \"{1}\" at {2:0},{3:0}",
-                            record.Text != null ? "text" : "texture", record.Text ?? record.Texture, record.Position.X, record.Position.Y));
+                        output.AppendLine(string.Format(CultureInfo.InvariantCulture, "  {0} \"{1}\" at {2:0},{3:0}{4}",
+                            record.Text != null ? "text" : "texture", record.Text ?? record.Texture, record.Position.X, record.Position.Y,
+                            record.Color == Color.White ? "" : string.Format(" color {0:X2}{1:X2}{2:X2}", record.Color.R, record.Color.G, record.Color.B)));
                     }
                 }
             }
