@@ -5,7 +5,8 @@ namespace SequencerAndroid.Tests;
 /// <summary>
 /// Runs the launcher as a user would, with commands on its standard input, in a home folder of
 /// its own (isolated storage and the audio file live there), so a second run is a restart. The
-/// app runs from a copy of the build whose Kick 1, Snare 1 and Snare 2 samples are audible.
+/// app runs from a copy of the build whose Kick 1 (a short click), Snare 1 (a long noise) and
+/// Snare 2 (a 441 Hz tone) samples are audible.
 /// </summary>
 public sealed class LauncherSession
 {
@@ -22,7 +23,7 @@ public sealed class LauncherSession
         }
         string audio = Path.Combine(folder, "Assets", "Content", "Audio", "Standard");
         WriteWav(Path.Combine(audio, "kick-1.wav"), TestApp.Click(2000));
-        WriteWav(Path.Combine(audio, "snare-1.wav"), TestApp.Click(2000));
+        WriteWav(Path.Combine(audio, "snare-1.wav"), TestApp.Click(20000));
         WriteWav(Path.Combine(audio, "snare-2.wav"), Enumerable.Range(0, 8000).Select(i => (short)(20000 * Math.Sin(2 * Math.PI * 441 * i / Rate))).ToArray());
         return folder;
     });

@@ -115,7 +115,7 @@ public class PlaybackTests
     }
 
     /// <summary>The times in milliseconds where sound starts after at least 20 ms of silence.</summary>
-    static List<int> Onsets(short[] samples)
+    internal static List<int> Onsets(short[] samples)
     {
         var onsets = new List<int>();
         int silent = int.MaxValue;
