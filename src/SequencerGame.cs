@@ -580,7 +580,7 @@ namespace SequencerAndroid
             Channel channel = _sequence.Channels[row];
             Rectangle heading = Tools.TranslateRectangle(RowArea(row, HEADING_LEFT, STEPS_LEFT - HEADING_LEFT - 2));
             bool selected = row == SequencerSettings.SelectedChannelIndex;
-            string name = channel.SoundMode == SoundMode.Synth ? (channel.Synthesizer.PresetName ?? "Synth") : channel.SampleName;
+            string name = channel.SoundMode == SoundMode.Synth ? (channel.Synthesizer.PresetName ?? "Synth") : channel.SoundSample.Name;
             string status = (channel.Mute ? "M " : "") + (channel.Solo ? "S" : "");
 
             _spriteBatch.Draw(SequencerAssets.Textures["heading-background"], heading, selected ? highlight : Color.White);
