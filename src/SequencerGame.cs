@@ -525,15 +525,21 @@ namespace SequencerAndroid
 
                 bool pressed = control.Key == _pressedControl && _pressTransition.Scale != 1;
                 bool on = (control.Key == "lock" && _sequence.LockLoop != null && _sequence.LockLoop.Active) || (control.Key == "edit" && _stepEditing);
+                Rectangle area = Tools.TranslateRectangle(control.Value);
 
-                if (texture.StartsWith("tempo"))
+                // A pressed control grows and shrinks back about its centre.
+                if (pressed)
                 {
-                    _spriteBatch.Draw(SequencerAssets.Textures[texture], Tools.TranslateRectangle(control.Value), Color.White);
+                    int width = (int)(area.Width * _pressTransition.Scale), height = (int)(area.Height * _pressTransition.Scale);
+                    area = new Rectangle(area.X - (width - area.Width) / 2, area.Y - (height - area.Height) / 2, width, height);
                 }
-                else
+
+                if (!texture.StartsWith("tempo"))
                 {
-                    _spriteBatch.Draw(SequencerAssets.Textures[texture + (pressed || on ? "-active" : "-inactive")], Tools.TranslateRectangle(control.Value), Color.White);
+                    texture += pressed || on ? "-active" : "-inactive";
                 }
+
+                _spriteBatch.Draw(SequencerAssets.Textures[texture], area, Color.White);
             }
 
             _spriteBatch.DrawString(SequencerAssets.Fonts["TempoHeadingFont"], "Tempo", new Vector2(16, 104), Color.White);
