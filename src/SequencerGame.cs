@@ -84,7 +84,6 @@ namespace SequencerAndroid
             }
 
             _stream = new SequenceStream();
-            _stream.MixingOptions.VolumeAdjustmentMode = SequencerSettings.VolumeAdjustmentMode;
             SavedSequences.ActiveStream = _stream;
             FollowActiveSequence();
         }

@@ -111,9 +111,8 @@ namespace Android.Content
     public class Intent
     {
         public Type ActivityType { get; }
-        public ActivityFlags Flags { get; private set; }
         public Intent(Context context, Type type) { ActivityType = type; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) { return this; }
     }
 }
 

@@ -42,8 +42,6 @@ namespace Android.Media
             get { lock (_lock) { return (int)PlayedFrames(); } }
         }
 
-        public event EventHandler<MarkerReachedEventArgs> MarkerReached;
-
         public AudioTrack(Stream streamType, int sampleRateInHz, ChannelConfiguration channelConfig, Encoding audioFormat, int bufferSizeInBytes, AudioTrackMode mode)
         {
             _sampleRate = sampleRateInHz;

@@ -12,7 +12,7 @@ namespace Android.Views
     public enum WindowFeatures { NoTitle = 1 }
 
     [Flags]
-    public enum GravityFlags { Top = 48, Left = 3, CenterVertical = 16 }
+    public enum GravityFlags { Top = 48, Left = 3 }
 
     public class View
     {

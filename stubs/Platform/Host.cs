@@ -28,7 +28,6 @@ namespace Android.App
 
         public AlertDialog Dialog { get; internal set; }
         public Activity Front { get { return _stack.Count > 0 ? _stack[_stack.Count - 1] : null; } }
-        public IReadOnlyList<Activity> Stack { get { return _stack; } }
 
         public Host(Assembly app)
         {

@@ -18,10 +18,8 @@ namespace Microsoft.Xna.Framework
         public float Y;
 
         public Vector2(float x, float y) { X = x; Y = y; }
-        public Vector2(float value) { X = value; Y = value; }
 
         public static Vector2 Zero { get { return new Vector2(0, 0); } }
-        public static Vector2 One { get { return new Vector2(1, 1); } }
 
         public static float Distance(Vector2 a, Vector2 b)
         {
@@ -31,7 +29,6 @@ namespace Microsoft.Xna.Framework
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
-        public static Vector2 operator *(Vector2 a, float s) { return new Vector2(a.X * s, a.Y * s); }
         public static bool operator ==(Vector2 a, Vector2 b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Vector2 v && v == this; }
@@ -48,16 +45,7 @@ namespace Microsoft.Xna.Framework
 
         public Rectangle(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
 
-        public int Left { get { return X; } }
-        public int Right { get { return X + Width; } }
-        public int Top { get { return Y; } }
-        public int Bottom { get { return Y + Height; } }
-        public Vector2 Center { get { return new Vector2(X + Width / 2f, Y + Height / 2f); } }
-        public static Rectangle Empty { get { return new Rectangle(); } }
-
-        public bool Contains(int x, int y) { return x >= X && x < Right && y >= Y && y < Bottom; }
-        public bool Contains(Vector2 point) { return point.X >= X && point.X < Right && point.Y >= Y && point.Y < Bottom; }
-        public bool Intersects(Rectangle other) { return other.X < Right && X < other.Right && other.Y < Bottom && Y < other.Bottom; }
+        public bool Contains(Vector2 point) { return point.X >= X && point.X < X + Width && point.Y >= Y && point.Y < Y + Height; }
 
         public static bool operator ==(Rectangle a, Rectangle b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
         public static bool operator !=(Rectangle a, Rectangle b) { return !(a == b); }
@@ -81,13 +69,6 @@ namespace Microsoft.Xna.Framework
 
         public static Color White { get { return new Color(255, 255, 255); } }
         public static Color Black { get { return new Color(0, 0, 0); } }
-        public static Color Gray { get { return new Color(128, 128, 128); } }
-        public static Color Transparent { get { return new Color(0, 0, 0, 0); } }
-
-        public static Color operator *(Color c, float alpha)
-        {
-            return new Color((int)(c.R * alpha), (int)(c.G * alpha), (int)(c.B * alpha), (int)(c.A * alpha));
-        }
         public static bool operator ==(Color a, Color b) { return a.R == b.R && a.G == b.G && a.B == b.B && a.A == b.A; }
         public static bool operator !=(Color a, Color b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Color c && c == this; }
@@ -98,9 +79,6 @@ namespace Microsoft.Xna.Framework
     public static class MathHelper
     {
         public const float Pi = (float)Math.PI;
-        public const float PiOver2 = (float)(Math.PI / 2);
-        public static float Clamp(float value, float min, float max) { return Math.Min(Math.Max(value, min), max); }
-        public static float Lerp(float a, float b, float amount) { return a + (b - a) * amount; }
     }
 
     public class GameTime
@@ -121,9 +99,6 @@ namespace Microsoft.Xna.Framework
 
     public class Game
     {
-        public const int ScreenWidthDefault = 800;
-        public const int ScreenHeightDefault = 480;
-
         readonly Stopwatch _clock = new Stopwatch();
         TimeSpan _lastTick;
 
@@ -136,8 +111,8 @@ namespace Microsoft.Xna.Framework
             GraphicsDevice = new GraphicsDevice(ScreenWidth, ScreenHeight);
         }
 
-        public int ScreenWidth { get; } = ScreenWidthDefault;
-        public int ScreenHeight { get; } = ScreenHeightDefault;
+        public int ScreenWidth { get; } = 800;
+        public int ScreenHeight { get; } = 480;
         public GameWindow Window { get; }
         public ContentManager Content { get; set; }
         public GraphicsDevice GraphicsDevice { get; }
@@ -170,12 +145,6 @@ namespace Microsoft.Xna.Framework
         }
     }
 
-    public class GraphicsDeviceManager
-    {
-        public GraphicsDeviceManager(Game game) { }
-        public bool IsFullScreen { get; set; }
-    }
-
     /// <summary>Stand-in for the activity class MonoGame's Android games derive from.</summary>
     public class AndroidGameActivity : Android.App.Activity
     {
@@ -186,12 +155,6 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 2 }
     public enum SurfaceFormat { Color = 0 }
-
-    public class Viewport
-    {
-        public int Width { get; internal set; }
-        public int Height { get; internal set; }
-    }
 
     /// <summary>One recorded draw: a texture or a string at a screen position.</summary>
     public class DrawRecord
@@ -204,8 +167,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class GraphicsDevice
     {
-        public GraphicsDevice(int width, int height) { Viewport = new Viewport { Width = width, Height = height }; }
-        public Viewport Viewport { get; }
+        public GraphicsDevice(int width, int height) { }
         public List<DrawRecord> LastFrame { get; private set; } = new List<DrawRecord>();
         List<DrawRecord> _frame = new List<DrawRecord>();
 
@@ -221,17 +183,14 @@ namespace Microsoft.Xna.Framework.Graphics
         public string Name { get; set; }
         public int Width { get; }
         public int Height { get; }
-        public Rectangle Bounds { get { return new Rectangle(0, 0, Width, Height); } }
         public void SetData<T>(T[] data) where T : struct { }
     }
 
-    /// <summary>A font from a minimal description: its size sets how wide each character is.</summary>
+    /// <summary>A font from a minimal description.</summary>
     public class SpriteFont
     {
         public SpriteFont(float size) { Size = size; }
         public float Size { get; }
-        public int LineSpacing { get { return (int)Math.Ceiling(Size * 1.3f); } }
-        public Vector2 MeasureString(string text) { return new Vector2(text.Length * Size * 0.6f, LineSpacing); }
     }
 
     public class SpriteBatch
