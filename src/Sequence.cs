@@ -341,6 +341,8 @@ namespace SequencerAndroid
 						synth.Envelope.GateTime = GetInt (GetValue (envelopeElement, "gate-time"), synth.Envelope.GateTime);
 						synth.Envelope.Release = GetInt (GetValue (envelopeElement, "release"), synth.Envelope.Release);
 						synth.Envelope.Sustain = GetDouble (GetValue (envelopeElement, "sustain"), synth.Envelope.Sustain);
+						// The envelope's values change in place, so the cache takes the new range here.
+						synth.Invalidate ();
 					}
 					
 					var oscillatorsElement = synthElement.Elements ("oscillators");

@@ -376,8 +376,9 @@ namespace SequencerAndroid
 
 		public void ApplyLfoTargets()
 		{
-			// Frequency modulation is reset first so an oscillator is left modulated only when an
-			// active LFO 1 targets pitch.
+			// Both modulations are reset first so each is left on only when an active LFO 1
+			// targets it.
+			_amplitudeModulation = false;
 			foreach (WaveTableOscillator oscillator in _oscillators.Values)
 				oscillator.FrequencyModulation = false;
 

@@ -96,6 +96,46 @@ public class PlaybackTests
         Assert.InRange(Frequency(samples, 1200, 1400), 500, 550);
     }
 
+    static Sequence SineNote()
+    {
+        var sequence = TestApp.NewSequence(4, 1);
+        sequence.Channels[0].SoundMode = SoundMode.Synth;
+        sequence.Channels[0].ApplyPreset(PresetDefinitions.Presets["Sine"]);
+        sequence.Channels[0].GetStepAtIndex(0).Active = true;
+        return sequence;
+    }
+
+    [Fact]
+    public void SynthChannelReadBackFromXmlPlaysItsWholeEnvelope()
+    {
+        var sequence = SineNote();
+        sequence.Channels[0].Synthesizer.Envelope.GateTime = 2000;
+        sequence.Channels[0].Synthesizer.Invalidate();
+
+        var samples = Play(Sequence.LoadXml(Sequence.GetXml(sequence)), 1500);
+        Assert.True(Peak(samples, 1000, 1400) > 5000, "the note goes on past the default envelope");
+    }
+
+    [Fact]
+    public void LfoSwitchedOffLeavesTheNoteAsWithoutIt()
+    {
+        int plain = Peak(Play(SineNote(), 500), 200, 500);
+        var sequence = SineNote();
+        var synth = sequence.Channels[0].Synthesizer;
+        synth.Lfo1.Target = LfoTarget.Volume;
+        synth.Lfo1.Amount = 1.0;
+        synth.Lfo1.Rate = 2.5;
+        synth.SetLfoActive("LFO 1", true);
+        synth.ApplyLfoTargets();
+        // A quarter of the LFO's cycle, as the mix reads it while the LFO is on.
+        for (int i = 0; i < Rate / 10; i++) synth.ReadNext();
+        synth.SetLfoActive("LFO 1", false);
+        synth.ApplyLfoTargets();
+        synth.Invalidate();
+
+        Assert.InRange(Peak(Play(sequence, 500), 200, 500), plain * 0.95, plain * 1.05);
+    }
+
     [Fact]
     public void ShiftedSampledStepPlaysThePitchShiftedCopy()
     {
@@ -169,9 +209,9 @@ public class PlaybackTests
     [Fact]
     public void EqualizerShowsTheToneInItsBandAndZeroInSilence()
     {
-        TestApp.AddSample("Kick 1", Sine(1000, 20000));
+        TestApp.AddSample("Equalizer tone", Sine(1000, 20000));
         var sequence = TestApp.NewSequence(4, 1);
-        sequence.Channels[0].SoundSample = SequencerAssets.SoundSamples["Kick 1"];
+        sequence.Channels[0].SoundSample = SequencerAssets.SoundSamples["Equalizer tone"];
         sequence.Channels[0].GetStepAtIndex(0).Active = true;
         byte[] during = null, after = null;
         Play(sequence, 0, stream =>
