@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
@@ -464,7 +465,7 @@ namespace SequencerAndroid
 			// This reads the first name element after sequence, which is the sequence's own name
 			// because GetXml writes it first.
 			if (reader.ReadToFollowing ("name")) {
-				name = reader.ReadInnerXml ();
+				name = reader.ReadElementContentAsString ();
 			}
 			
 			reader.Dispose ();
@@ -542,7 +543,7 @@ namespace SequencerAndroid
 			
 			xmlBuilder.Append ("<sequence>");
 			
-			xmlBuilder.Append ("<name>" + sequence.Name + "</name>");
+			xmlBuilder.Append ("<name>" + SecurityElement.Escape (sequence.Name) + "</name>");
 			xmlBuilder.Append ("<tempo>" + sequence.Tempo.ToString () + "</tempo>");
 			xmlBuilder.Append ("<bar-count>" + sequence.BarCount.ToString () + "</bar-count>");
 			xmlBuilder.Append ("<step-count>" + sequence.StepCount.ToString () + "</step-count>");

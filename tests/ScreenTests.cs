@@ -76,4 +76,17 @@ public class ScreenTests
         Assert.StartsWith("ActivityLoadSequence", screens[2]);
         Assert.DoesNotContain("Beat", screens[2]);
     }
+
+    [Fact]
+    public void NamesWithMarkupCharactersAreSavedListedAndLoadedAfterARestart()
+    {
+        var session = new LauncherSession();
+        session.Run("click buttonStartSequencer", LauncherSession.StepCell(1, 3), LauncherSession.Save, "type tbSequenceName good",
+            "click btnSaveSequence", "type tbSequenceName Rock & Roll <\"x\"> 'y'", "click btnSaveSequence");
+        string[] screens = session.Run("click buttonStartSequencer", LauncherSession.Reset, LauncherSession.Load, "screen", "click #9", "wait 50", "screen")
+            .Split("screen ").Skip(1).ToArray();
+        Assert.Contains("#6 TextView \"good\"", screens[0]);
+        Assert.Contains("#9 TextView \"Rock & Roll <\"x\"> 'y'\"", screens[0]);
+        Assert.Contains("texture \"step-box\" at 296,48 color 00FFFF", screens[1]);
+    }
 }
