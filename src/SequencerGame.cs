@@ -157,6 +157,14 @@ namespace SequencerAndroid
 
             _stream.MixingOptions.VolumeAdjustmentMode = SequencerSettings.VolumeAdjustmentMode;
 
+            // RunningTime counts only the time spent playing, so the timing bar stays on the
+            // heard step after a pause. It runs before a queued play, so the time spent away from
+            // the screen is left out too.
+            if (_started && _stream.State == SequenceStreamState.Paused)
+            {
+                _pausedTime += gameTime.ElapsedGameTime;
+            }
+
             if (_queuePlay)
             {
                 _queuePlay = false;
@@ -166,13 +174,6 @@ namespace SequencerAndroid
             while (TouchPanel.IsGestureAvailable)
             {
                 HandleGesture(TouchPanel.ReadGesture(), gameTime);
-            }
-
-            // RunningTime counts only the time spent playing, so the timing bar stays on the
-            // heard step after a pause.
-            if (_started && _stream.State == SequenceStreamState.Paused)
-            {
-                _pausedTime += gameTime.ElapsedGameTime;
             }
 
             _stream.Update(gameTime.TotalGameTime - _pausedTime);

@@ -118,4 +118,15 @@ public class GridTests
         Assert.True(bars[1] > bars[0], "the timing bar moved on");
         Assert.Contains("texture \"bar\"", screens[1]);
     }
+
+    [Fact]
+    public void TimingBarStandsOnTheHeardStepAfterComingBackWhilePlaying()
+    {
+        string output = new LauncherSession().Run("click buttonStartSequencer", StepCell(1, 1), Play, "wait 500", "back", "wait 1500",
+            "click buttonStartSequencer", "wait 200", "screen");
+        // 700 ms played is step 6, whose bar is at 224 + 36 * 5.
+        var bar = System.Text.RegularExpressions.Regex.Match(output, "\"timing-bar\" at (\\d+)");
+        Assert.True(bar.Success, "the timing bar is drawn");
+        Assert.InRange(int.Parse(bar.Groups[1].Value), 404, 440);
+    }
 }
