@@ -19,6 +19,8 @@ namespace Android.App
 {
     public class Host
     {
+        const int DragSteps = 4;
+
         readonly Assembly _app;
         readonly List<Activity> _stack = new List<Activity>();
         readonly Queue<Action> _pending = new Queue<Action>();
@@ -249,22 +251,22 @@ namespace Android.App
                         return Screen();
                     case "click":
                         var clicked = ViewByReference(rest.Trim());
-                        if (clicked == null) return "no view " + rest;
+                        if (clicked == null) return "no view " + rest + "\n";
                         clicked.PerformClick();
                         Drain();
                         return "";
                     case "type":
                         var typeParts = rest.Split(' ', 2);
-                        if (ViewByReference(typeParts[0]) is not TextView edit) return "no text view " + typeParts[0];
+                        if (ViewByReference(typeParts[0]) is not TextView edit) return "no text view " + typeParts[0] + "\n";
                         edit.Text = typeParts.Length > 1 ? typeParts[1] : "";
                         return "";
                     case "select":
-                        if (ViewByReference(args[0]) is not Spinner spinner) return "no spinner " + args[0];
+                        if (ViewByReference(args[0]) is not Spinner spinner) return "no spinner " + args[0] + "\n";
                         spinner.SetSelection(int.Parse(args[1]));
                         Drain();
                         return "";
                     case "dialog":
-                        if (Dialog == null || !Dialog.Press(rest.Trim())) return "no dialog button " + rest;
+                        if (Dialog == null || !Dialog.Press(rest.Trim())) return "no dialog button " + rest + "\n";
                         Drain();
                         return "";
                     case "tap":
@@ -273,8 +275,16 @@ namespace Android.App
                     case "drag":
                         var start = new Vector2(Number(args[0]), Number(args[1]));
                         var delta = new Vector2(Number(args[2]), Number(args[3]));
-                        Gesture(new GestureSample(GestureType.FreeDrag, start + delta, delta),
-                            new GestureSample(GestureType.DragComplete, start + delta, Vector2.Zero));
+                        // As on a device, the first drag event is where the finger went down;
+                        // the movement follows in a few steps along the path to its end.
+                        var step = new Vector2(delta.X / DragSteps, delta.Y / DragSteps);
+                        var drag = new List<GestureSample> { new GestureSample(GestureType.FreeDrag, start, Vector2.Zero) };
+                        for (int i = 1; i <= DragSteps; i++)
+                        {
+                            drag.Add(new GestureSample(GestureType.FreeDrag, new Vector2(start.X + step.X * i, start.Y + step.Y * i), step));
+                        }
+                        drag.Add(new GestureSample(GestureType.DragComplete, start + delta, Vector2.Zero));
+                        Gesture(drag.ToArray());
                         return "";
                     case "wait":
                         Wait(int.Parse(args[0]));
@@ -284,12 +294,12 @@ namespace Android.App
                         if (Front != null) Finish(Front);
                         return "";
                     default:
-                        return "unknown command " + command;
+                        return "unknown command " + command + "\n";
                 }
             }
             catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException)
             {
-                return "bad arguments for " + command;
+                return "bad arguments for " + command + "\n";
             }
         }
 
