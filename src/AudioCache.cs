@@ -258,7 +258,7 @@ namespace SequencerAndroid
             {
                 joins = true;
             }
-            else if (Start <= other.Start && End == other.Start + 1)
+            else if (Start <= other.Start && End == other.Start - 1)
             {
                 joins = true;
             }

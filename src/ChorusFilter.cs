@@ -106,12 +106,13 @@ namespace SequencerAndroid
 					// samples.
 					_length[i] = (int)(sampleRate / _speedValues[i]);
 					_lookupTables.Add(new double[_length[i]]);
+					// Both kinds of voice sweep within the last 2*depth samples below their full
+					// delay.
 					if (_modulation[i] == ModulationType.Sine) {
 						_lookupTables[i] = Filter.GenerateLookupTable(ModulationType.Sine, 
-						                                              _length[i], 0, _depthSamples[i], 0);
+						                                              _length[i], _samples[i] - 1 - 2*_depthSamples[i], 
+						                                              _samples[i] - 1, 0);
 					} else {
-						// Triangle voices sweep within the last 2*depth samples below their full
-						// delay.
 						_lookupTables[i] = Filter.GenerateLookupTable(ModulationType.Triangle, 
 						                                              _length[i], _samples[i] - 1 - 2*_depthSamples[i], 
 						                                              _samples[i] - 1, 3 * TWO_PI);
@@ -126,11 +127,11 @@ namespace SequencerAndroid
 		}
 
 		/// <summary>
-		/// Counts above the five prepared voices pass this check, but only five tables exist.
+		/// Only five voices have tables, so a count above five falls back to the default.
 		/// </summary>
 		private void SetChorusCount(int value)
 		{
-			if (value > -1 && value <= MAX_CHORUS) {
+			if (value > -1 && value <= DEFAULT_CHORUS_COUNT) {
 				_chorusCount = value;
 			} else {
 				_chorusCount = DEFAULT_CHORUS_COUNT;

@@ -32,7 +32,7 @@ namespace SequencerAndroid
 				if (((value > 0) ? value : -value) <= _scaledThreshold) {
 					return value;
 				} else {
-					return Math.Abs(Math.Abs(value - _scaledThreshold % _thresholdTimesFour) - _thresholdTimesTwo) - _scaledThreshold;
+					return Math.Abs(Math.Abs((value - _scaledThreshold) % _thresholdTimesFour) - _thresholdTimesTwo) - _scaledThreshold;
 				}			
 			} else {
 				return value;

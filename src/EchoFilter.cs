@@ -110,11 +110,12 @@ namespace SequencerAndroid
 			{
 				input = ibuf[count];
 				input *= InputGain;
+				output = input;
 				
 				for (int k = 0; k < _delayCount; k++)
 					output += _delayBuffer[(_counter + _maxSamples - _samples[k]) % _maxSamples] * _decay[k];
 				
-				output = input * OutputGain;
+				output *= OutputGain;
 				obuf[count] = output;
 				_delayBuffer[_counter] = input;
 				_counter = (_counter + 1) % _maxSamples;
@@ -129,10 +130,11 @@ namespace SequencerAndroid
 			int count = 0;
 			while ((count < osamp) && (count < _fadeOut))
 			{
+				output = input;
 				for (int k = 0; k < _delayCount; k++)
 					output += _delayBuffer[(_counter + _maxSamples - _samples[k]) % _maxSamples] * _decay[k];
 				
-				output = input * OutputGain;
+				output *= OutputGain;
 				obuf[count] = output;
 				_delayBuffer[_counter] = input;
 				_counter = (_counter + 1) % _maxSamples;

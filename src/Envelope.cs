@@ -251,14 +251,14 @@ namespace SequencerAndroid
 
         public Envelope Copy()
         {
-            // Gain is not passed on, so the copy uses the default gain of 0.5.
             return new Envelope()
             {
                 Attack = this.Attack,
                 Decay = this.Decay,
                 GateTime = this.GateTime,
                 Release = this.Release,
-                Sustain = this.Sustain
+                Sustain = this.Sustain,
+                Gain = this.Gain
             };
         }
     }

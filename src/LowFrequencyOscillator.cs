@@ -97,12 +97,8 @@ namespace SequencerAndroid
 
         private void SetDelay(int value)
         {
-            // Moves the current position by the change in delay, so a longer delay puts playback
-            // back into the delayed part.
-            _sampleIndex -= _delay - value;
+            int previousDelay = _delay;
             _delay = value;
-            // The clamp comes after the position has moved by the raw value, so an out-of-range
-            // value still shifts the position by its full amount.
             if (_delay < 0)
             {
                 _delay = 0;
@@ -111,6 +107,9 @@ namespace SequencerAndroid
             {
                 _delay = MAX_DELAY;
             }
+            // Moves the current position by the change in the clamped delay, so a longer delay
+            // puts playback back into the delayed part.
+            _sampleIndex -= previousDelay - _delay;
             _delayed = _sampleIndex < 0;
         }
 

@@ -163,7 +163,9 @@ namespace SequencerAndroid
                 _incrementalCosine = Math.Cos(_angle * time);
                 _incrementalSine = Math.Sin(_angle * time);
 
-                _incrementalSawtooth = Sawtooth(time);
+                // Half a cycle later than Sawtooth, which crosses zero at time 0, so a later
+                // block goes on from the -1 that a block at index 0 starts with.
+                _incrementalSawtooth = Sawtooth(time + 0.5 / _tunedFrequency);
                 // The triangle is derived from the sawtooth, so the two share one phase.
                 _incrementalTriangular = Triangular(time);
             }

@@ -48,7 +48,8 @@ namespace SequencerAndroid
 			// Delay is in milliseconds, so 5 ms at 44100 Hz gives a 220-sample delay buffer.
 			_maxSamples = (int)(Delay * SampleRate / 1000);
 			
-			if (Delay < MIN_DELAY) { valueOk = false;}
+			// A delay shorter than one sample leaves no buffer to take the modulo by.
+			if (Delay < MIN_DELAY || _maxSamples < 1) { valueOk = false;}
 			if (Delay > MAX_DELAY) { valueOk = false;}
 			if (Speed < MIN_SPEED) { valueOk = false;}
 			if (Speed > MAX_SPEED) { valueOk = false;}
@@ -62,6 +63,12 @@ namespace SequencerAndroid
 			// warns.
 			if ((InputGain / (1 - Decay)) > (1/OutputGain)) { _settingsWarning = true;}
 			
+			// Invalid settings build nothing, and the filter stays off.
+			if (!valueOk) {
+				_active = false;
+				return valueOk;
+			}
+			
 			// One modulation cycle in samples: 44100 / 0.5 = 88200.
 			_length = (int)(SampleRate / Speed);
 			
@@ -72,7 +79,7 @@ namespace SequencerAndroid
 			if (Modulation == ModulationType.Sine) {
 				_lookupTable = GenerateLookupTable (ModulationType.Sine, _length, 0, _maxSamples - 1, 0);
 			} else {
-				_lookupTable = GenerateLookupTable (ModulationType.Triangle, _length, 0, 2*(_maxSamples - 1), Math.PI*6);
+				_lookupTable = GenerateLookupTable (ModulationType.Triangle, _length, 0, _maxSamples - 1, Math.PI*6);
 			}
 			
 			_counter = 0;

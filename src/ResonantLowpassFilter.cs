@@ -191,15 +191,14 @@ namespace SequencerAndroid
 		
 		public override bool Start()
 		{
-			_value0 = 0;
-			_value1 = 0;
+			ClearValues ();
 			
 			if(_cutoff == 100 && _resonance == 0){
 				_active = false;
 			}
 			else _active = true;
 			
-			return base.Start ();
+			return _active;
 		}
 		
 		public void ModifyCutoff(double value)

@@ -74,6 +74,7 @@ namespace SequencerAndroid
         private double[] _fftBuffer;
         private List<SequenceStreamStep> _activeStreamSteps;
         private Queue<EqualizerFrame> _equalizerQueue;
+        private Thread _audioThread;
 
         #endregion
 
@@ -299,6 +300,10 @@ namespace SequencerAndroid
                 }
                 else
                 {
+                    // The mixing thread of the last play finishes its buffer first, so only one
+                    // thread mixes at a time.
+                    _audioThread.Join();
+
                     // Keeps the playhead from resuming behind the last placed marker.
                     if (_audioTrack.PlaybackHeadPosition < _audioTrack.NotificationMarkerPosition)
                     {
@@ -320,6 +325,7 @@ namespace SequencerAndroid
             System.Threading.ThreadStart audioThreadStarter = new System.Threading.ThreadStart(PlayThread);
             System.Threading.Thread audioThread = new System.Threading.Thread(audioThreadStarter);
             audioThread.Start();
+            _audioThread = audioThread;
         }
 
         /// <summary>
@@ -490,15 +496,19 @@ namespace SequencerAndroid
 
             while (_audioBufferPosition - _equalizerFramePosition > diff)
             {
-                if (_equalizerQueue.Count > 0)
+                // The mixing thread enqueues frames while this runs on the screen's thread.
+                lock (_equalizerQueue)
                 {
-                    _currentEqualizerFrame = _equalizerQueue.Dequeue();
-                    _frequencyPeaks = _currentEqualizerFrame.Buffer;
-                    _equalizerFramePosition = _currentEqualizerFrame.BufferPosition;
-                }
-                else
-                {
-                    break;
+                    if (_equalizerQueue.Count > 0)
+                    {
+                        _currentEqualizerFrame = _equalizerQueue.Dequeue();
+                        _frequencyPeaks = _currentEqualizerFrame.Buffer;
+                        _equalizerFramePosition = _currentEqualizerFrame.BufferPosition;
+                    }
+                    else
+                    {
+                        break;
+                    }
                 }
             }
         }
@@ -521,8 +531,6 @@ namespace SequencerAndroid
 
                 for (int i = 0; i < _activeStreamSteps.Count; i++)
                 {
-                    // _activeStep is a field, and after this loop it is the last active step. The
-                    // BlockCache check below only looks at that step's channel.
                     _activeStep = _activeStreamSteps[i];
 
                     if (_activeStep.Step.Sample != null
@@ -731,19 +739,25 @@ namespace SequencerAndroid
                     }
                 }
 
-                if (_activeStep.Channel.Synthesizer.BlockCache == true)
+                // Every active step's channel whose cache was cleared above is unblocked.
+                foreach (SequenceStreamStep activeStep in _activeStreamSteps)
                 {
-                    _activeStep.Channel.Synthesizer.AudioCache.BlockCache(false);
+                    _activeStep = activeStep;
 
-                    for (int i = -12; i <= 12; i++)
+                    if (_activeStep.Channel.Synthesizer.BlockCache == true)
                     {
-                        if (_activeStep.Channel.Synthesizer.ShiftedAudioCache.ContainsKey(i) == true)
-                        {
-                            _activeStep.Channel.Synthesizer.ShiftedAudioCache[i].BlockCache(false);
-                        }
-                    }
+                        _activeStep.Channel.Synthesizer.AudioCache.BlockCache(false);
 
-                    _activeStep.Channel.Synthesizer.BlockCache = false;
+                        for (int i = -12; i <= 12; i++)
+                        {
+                            if (_activeStep.Channel.Synthesizer.ShiftedAudioCache.ContainsKey(i) == true)
+                            {
+                                _activeStep.Channel.Synthesizer.ShiftedAudioCache[i].BlockCache(false);
+                            }
+                        }
+
+                        _activeStep.Channel.Synthesizer.BlockCache = false;
+                    }
                 }
 
                 // The mixed value goes through the soft clip and is truncated to short. When
@@ -811,12 +825,15 @@ namespace SequencerAndroid
             _frequencyPeaks = PeakMeter.CalculateFrequenciesMonoDouble(_fftBuffer, _settings.SampleRate);
 
             // enqueue equalizer buffer for synchronization
-            _equalizerQueue.Enqueue(new EqualizerFrame()
-                {
-                    BufferPosition = _audioBufferPosition,
-                    Buffer = _frequencyPeaks
-                }
-            );
+            lock (_equalizerQueue)
+            {
+                _equalizerQueue.Enqueue(new EqualizerFrame()
+                    {
+                        BufferPosition = _audioBufferPosition,
+                        Buffer = _frequencyPeaks
+                    }
+                );
+            }
 
             // add sample blocks as the buffer has gone through the queue
             while (_audioBufferPosition >= _nextStepBytes)

@@ -88,7 +88,7 @@ namespace SequencerAndroid
                         // An odd trailing byte is left out of the array.
                         _baseAudioData = new short[buffer.Length / 2];
                         // BlockCopy keeps the platform byte order of the data.
-                        Buffer.BlockCopy(buffer, 0, _baseAudioData, 0, buffer.Length);
+                        Buffer.BlockCopy(buffer, 0, _baseAudioData, 0, _baseAudioData.Length * 2);
 
                         _loaded = true;
                     }

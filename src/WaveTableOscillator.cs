@@ -217,8 +217,9 @@ namespace SequencerAndroid
             else
             {
                 _tunedFrequency = _frequency * Math.Pow( 2, ( _detune / 1200.0 ) );
-                _tunedFrequencyUnison1 = _frequency * Math.Pow( 2, ( _detune + detune1 ) / 1200.0 );
-                _tunedFrequencyUnison2 = _frequency * Math.Pow( 2, ( _detune + detune2 ) / 1200.0 );
+                // The unison detunes already include the main detune.
+                _tunedFrequencyUnison1 = _frequency * Math.Pow( 2, detune1 / 1200.0 );
+                _tunedFrequencyUnison2 = _frequency * Math.Pow( 2, detune2 / 1200.0 );
             }
 
             // The shift is in semitones: 2^(shift/12). For example, shift 12 doubles every voice
@@ -295,6 +296,7 @@ namespace SequencerAndroid
                 InitializeSquare();
                 InitializePulse();
                 InitializeAlternatingSawSquare();
+                InitializeAngular();
                 InitializeLog();
                 InitializeInverseLog();
                 InitializeThirdLog();

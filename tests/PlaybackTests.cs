@@ -137,6 +137,20 @@ public class PlaybackTests
     }
 
     [Fact]
+    public void EverySynthChannelPlayingTogetherFillsItsCache()
+    {
+        var sequence = TestApp.NewSequence(2, 2);
+        foreach (var channel in sequence.Channels)
+        {
+            channel.SoundMode = SoundMode.Synth;
+            channel.ApplyPreset(PresetDefinitions.Presets["Sine"]);
+            for (int i = 0; i < 8; i++) channel.GetStepAtIndex(i).Active = true;
+        }
+        Play(sequence, 1500);
+        Assert.All(sequence.Channels, channel => Assert.True(channel.Synthesizer.AudioCache.Complete));
+    }
+
+    [Fact]
     public void ShiftedSampledStepPlaysThePitchShiftedCopy()
     {
         TestApp.AddSample("Snare 2", Sine(441, 8000));
@@ -199,6 +213,16 @@ public class PlaybackTests
         Assert.True(after.Count >= 2);
         Assert.All(after.Zip(after.Skip(1), (a, b) => b - a), gap => Assert.InRange(gap, 240, 260));
         Assert.True(samples.Length > pausedLength + Rate * 3 / 4);
+
+        // Played again at once, the steps keep their length: one thread mixes them.
+        var resumed = Onsets(Play(sequence, 0, stream =>
+        {
+            Thread.Sleep(300);
+            stream.Pause();
+            stream.Play(TimeSpan.Zero);
+            Thread.Sleep(1000);
+        }));
+        Assert.All(resumed.Zip(resumed.Skip(1), (a, b) => b - a), gap => Assert.InRange(gap, 240, 260));
 
         var locked = TestApp.NewSequence(2, 1);
         locked.Channels[0].GetStepAtIndex(4).Active = true;
