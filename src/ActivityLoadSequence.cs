@@ -33,7 +33,9 @@ namespace SequencerAndroid {
 			
 			llLoadSequences = FindViewById<LinearLayout>(Resource.Id.llLoadSequences);
 			// Decoded once and shared by every row's delete icon.
-			_deleteBitmap = BitmapFactory.DecodeStream(Assets.Open("deletecircle.png"));
+			using (var stream = Assets.Open("deletecircle.png")) {
+				_deleteBitmap = BitmapFactory.DecodeStream(stream);
+			}
 			LoadSequences();
 		}
 		
@@ -46,7 +48,7 @@ namespace SequencerAndroid {
 
 		void LoadSequences() {
 			// Clears existing rows first so repeated calls do not duplicate entries.
-			llLoadSequences.RemoveAllViewsInLayout();
+			llLoadSequences.RemoveAllViews();
 			foreach(var fileName in SavedSequences.SequencesSaveData.Keys) {
 				AddSequence(fileName);
 			}

@@ -39,7 +39,9 @@ namespace SequencerAndroid {
 			
 			llSaveSequences = FindViewById<LinearLayout>(Resource.Id.llSaveSequences);
 			tbSequenceName = FindViewById<EditText>(Resource.Id.tbSequenceName);
-			_deleteBitmap = BitmapFactory.DecodeStream(Assets.Open("deletecircle.png"));
+			using (var stream = Assets.Open("deletecircle.png")) {
+				_deleteBitmap = BitmapFactory.DecodeStream(stream);
+			}
 			LoadSequences();
 		}
 
@@ -145,7 +147,7 @@ namespace SequencerAndroid {
 		}
 		
 		void RemoveLayoutViews() {
-			llSaveSequences.RemoveAllViewsInLayout();
+			llSaveSequences.RemoveAllViews();
 		}
 		
 		void PromptDelete(string sequenceName) {

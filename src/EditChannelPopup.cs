@@ -1065,8 +1065,7 @@ namespace SequencerAndroid
         }
 
         /// <summary>
-        /// The texture is created once, from the color of the first call. Later calls tint it with
-        /// their own color. The 1×1 pixel is stretched to length × width and rotated to the segment
+        /// The texture is created once, in white, and each call tints it with its own color. The 1×1 pixel is stretched to length × width and rotated to the segment
         /// angle.
         /// </summary>
         private void DrawLine(SpriteBatch batch, float width, Color color, Vector2 point1, Vector2 point2)
@@ -1074,7 +1073,7 @@ namespace SequencerAndroid
             if (!_initializedTextures)
             {
                 _lineTexture = new Texture2D(batch.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
-                _lineTexture.SetData<Color>(new Color[] { color });
+                _lineTexture.SetData<Color>(new Color[] { Color.White });
                 _initializedTextures = true;
             }
 
@@ -1298,7 +1297,8 @@ namespace SequencerAndroid
                             SetOscillatorSelectedGroup("Osc 2");
                             SetOscillatorSelectedGroup("Osc 3");
                         }
-                        else if (_channelEditView == ChannelEditView.LFO)
+                        else if (_channelEditView == ChannelEditView.LFO
+                            && _selectedChannel.Synthesizer.LowFrequencyOscillators["LFO 1"].WaveType != WaveType.None)
                         {
                             _lfoSelectedGroup["LFO 1"] = _waveTypeDisplayGroups[_selectedChannel.Synthesizer.LowFrequencyOscillators["LFO 1"].WaveType];
                         }

@@ -146,6 +146,7 @@ namespace SequencerAndroid
                 InitializePresetTone1();
                 InitializePresetTube1();
                 InitializePresetViolin1();
+                _initialized = true;
             }
         }
         /// <summary>

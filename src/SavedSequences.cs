@@ -75,8 +75,8 @@ namespace SequencerAndroid
         /// </summary>
         private static void Load()
         {
-            // Any read or parse failure is swallowed, and the cache keeps whatever entries were
-            // added before the failure.
+            // Any read or parse failure is swallowed. A failed active sequence or saved entry is
+            // left out, and the rest still load, so the next save keeps them.
             try
             {
                 // reference to appication storage
@@ -85,27 +85,33 @@ namespace SequencerAndroid
 
 
                     // ACTIVE_SEQUENCE
-                    if (myIsolatedStorage.FileExists(ACTIVE_SEQUENCE_PATH))
+                    try
                     {
-                        using (IsolatedStorageFileStream stream = myIsolatedStorage.OpenFile (ACTIVE_SEQUENCE_PATH, FileMode.Open))
+                        if (myIsolatedStorage.FileExists(ACTIVE_SEQUENCE_PATH))
                         {
-                            // read the file
-                            XmlReader reader = XmlReader.Create(stream);
-                            XDocument data = XDocument.Load(reader);
-                            // Element returns null when the root is not "sequence", so the
-                            // ToString call throws and is caught below.
-                            XElement sequence = data.Element("sequence");
-
-                            // load sequence
-                            Sequence savedSequence = Sequence.LoadXml(sequence.ToString());
-
-                            // copy to active sequence
-                            if (savedSequence != null)
+                            using (IsolatedStorageFileStream stream = myIsolatedStorage.OpenFile (ACTIVE_SEQUENCE_PATH, FileMode.Open))
                             {
-                                // A null result leaves any existing ActiveSequence untouched.
-                                ActiveSequence = savedSequence;
+                                // read the file
+                                XmlReader reader = XmlReader.Create(stream);
+                                XDocument data = XDocument.Load(reader);
+                                // Element returns null when the root is not "sequence", so the
+                                // ToString call throws and is caught here.
+                                XElement sequence = data.Element("sequence");
+
+                                // load sequence
+                                Sequence savedSequence = Sequence.LoadXml(sequence.ToString());
+
+                                // copy to active sequence
+                                if (savedSequence != null)
+                                {
+                                    // A null result leaves any existing ActiveSequence untouched.
+                                    ActiveSequence = savedSequence;
+                                }
                             }
                         }
+                    }
+                    catch (Exception)
+                    {
                     }
 
                     // SAVED_SEQUENCES
@@ -127,16 +133,21 @@ namespace SequencerAndroid
                             // process save data which is xml too, hidden within
                             foreach (XElement sequence in sequenceList)
                             {
-                                sequenceXml= sequence.ToString();
-                                sequenceName = Sequence.GetSequenceNameFromXml(sequenceXml);
-
-                                // NOTE: trapped XML errors to prevent failed save files from breaking the program
-                                if (!string.IsNullOrEmpty(sequenceName))
+                                try
                                 {
-                                    // The name comparer ignores case, so a second entry with the
-                                    // same name makes Add throw. The outer catch then ends the
-                                    // load, and later entries are not read.
-                                    _sequencesSaveData.Add(sequenceName, sequence.ToString());
+                                    sequenceXml= sequence.ToString();
+                                    sequenceName = Sequence.GetSequenceNameFromXml(sequenceXml);
+
+                                    // NOTE: trapped XML errors to prevent failed save files from breaking the program
+                                    if (!string.IsNullOrEmpty(sequenceName))
+                                    {
+                                        // The name comparer ignores case, so a second entry with the
+                                        // same name makes Add throw; only that entry is left out.
+                                        _sequencesSaveData.Add(sequenceName, sequence.ToString());
+                                    }
+                                }
+                                catch (Exception)
+                                {
                                 }
                             }
 

@@ -46,7 +46,7 @@ namespace SequencerAndroid
         private bool GetComplete()
         {
             // if we hit the steps intended complete this transition
-            if (_stepCount > _steps)
+            if (_stepCount >= _steps)
             {
                 return true;
             }

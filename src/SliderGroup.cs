@@ -256,10 +256,11 @@ namespace SequencerAndroid
 			_snapOffset = 0;
 			if (_activeSlider.Mode == SliderMode.Step) {
 				// If the range is smaller than one step, the divisor truncates to 0 and this
-				// throws. A table slider with an empty table does the same.
-				_snapOffset = SLIDER_WIDTH/(int)((_activeSlider.MaxValue - _activeSlider.MinValue)/_activeSlider.Step);
+				// throws. A table slider with an empty table does the same. More steps than pixels
+				// take one pixel each.
+				_snapOffset = System.Math.Max(1, SLIDER_WIDTH/(int)((_activeSlider.MaxValue - _activeSlider.MinValue)/_activeSlider.Step));
 			} else {	// table
-				_snapOffset = SLIDER_WIDTH/_activeSlider.Table.Count;
+				_snapOffset = System.Math.Max(1, SLIDER_WIDTH/_activeSlider.Table.Count);
 			}
 			_selected = true;
 		}

@@ -81,6 +81,20 @@ public class PopupTests
     }
 
     [Fact]
+    public void LfoTabOpensForAChannelReadBackWithoutAnLfoWave()
+    {
+        var session = new LauncherSession();
+        session.Run("click buttonStartSequencer", Heading(2), SynthMode, PresetSine);
+        string path = Directory.GetFiles(Path.Combine(session.Home, ".local"), "active-sequence.xml", SearchOption.AllDirectories).Single();
+        var sequence = XElement.Parse(File.ReadAllText(path, Encoding.Unicode));
+        sequence.Element("channels").Elements("channel").ElementAt(1).Descendants("lfo").First().Element("wave-type").Value = ((int)WaveType.None).ToString();
+        File.WriteAllText(path, sequence.ToString(), Encoding.Unicode);
+
+        string output = session.Run("click buttonStartSequencer", Heading(2), "tap 418 60", "screen");
+        Assert.Contains("text \"LFO 1:\"", output);
+    }
+
+    [Fact]
     public void VolumeTabSetsVolumeMuteAndSolo()
     {
         var muted = new LauncherSession();

@@ -78,6 +78,19 @@ public class ScreenTests
     }
 
     [Fact]
+    public void SavedSequencesStayListedAndKeptWhenTheActiveSequenceFileIsCut()
+    {
+        var session = new LauncherSession();
+        session.Run("click buttonStartSequencer", LauncherSession.Save, "type tbSequenceName Beat", "click btnSaveSequence");
+        string active = Directory.GetFiles(Path.Combine(session.Home, ".local"), "active-sequence.xml", SearchOption.AllDirectories).Single();
+        File.WriteAllText(active, "<sequence><name>Be");
+        string output = session.Run("click buttonStartSequencer", LauncherSession.Save, "type tbSequenceName Groove", "click btnSaveSequence", "back",
+            LauncherSession.Load, "screen");
+        Assert.Contains("TextView \"Beat\"", output);
+        Assert.Contains("TextView \"Groove\"", output);
+    }
+
+    [Fact]
     public void NamesWithMarkupCharactersAreSavedListedAndLoadedAfterARestart()
     {
         var session = new LauncherSession();

@@ -63,7 +63,7 @@ namespace Android.Views
             }
         }
 
-        public void RemoveAllViewsInLayout()
+        public void RemoveAllViews()
         {
             foreach (var child in _children) { child.Parent = null; }
             _children.Clear();
