@@ -1065,8 +1065,8 @@ namespace SequencerAndroid
         }
 
         /// <summary>
-        /// The texture is created once, in white, and each call tints it with its own color. The 1×1 pixel is stretched to length × width and rotated to the segment
-        /// angle.
+        /// The texture is created once, in white, and each call tints it with its own color. The
+        /// 1×1 pixel is stretched to length × width and rotated to the segment angle.
         /// </summary>
         private void DrawLine(SpriteBatch batch, float width, Color color, Vector2 point1, Vector2 point2)
         {
