@@ -228,10 +228,11 @@ namespace SequencerAndroid
 			int count = 0;
 			while ((count < osamp) && (count < _fadeOut))
 			{
+				output = input;
 				for (int k = 0; k < _chorusCount; k++)
 					output += _chorusBuffer[(int)(_maxSamples + _counter - _lookupTables[k][_phase[k]]) % _maxSamples] * _decayValues[k];
 				
-				output = input * OutputGain;
+				output *= OutputGain;
 				obuf[count] = output;
 				_chorusBuffer[_counter] = input;
 				_counter = (_counter + 1) % _maxSamples;
