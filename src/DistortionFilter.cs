@@ -55,7 +55,7 @@ namespace SequencerAndroid
 				_threshold = value;
 				_scaledThreshold = 1 - _threshold;
 				if (_scaledThreshold == 0)
-					_scaledThreshold = (double)0.01;	// bump 0.0 a little
+					_scaledThreshold = 0.01;	// bump 0.0 a little
 				_thresholdTimesFour = _scaledThreshold * 4;
 				_thresholdTimesTwo = _scaledThreshold * 2;
 				_active = true;

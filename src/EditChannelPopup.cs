@@ -348,7 +348,7 @@ namespace SequencerAndroid
             _xOffsetWaveType = 64;
             // Converts the 64-unit spacing between wave images into screen pixels. On an
             // 800-pixel-wide display it stays 64.
-            _xOffsetWaveTypeScaled = Tools.RelToAbsW((double)_xOffsetWaveType / 800.0);
+            _xOffsetWaveTypeScaled = Tools.RelToAbsW(_xOffsetWaveType / 800.0);
 
             _sampleEditViews = new List<ChannelEditView> { ChannelEditView.Samples, ChannelEditView.Volume };
             // Tab order here is the on-screen order. The first entry is the default tab for the
@@ -467,7 +467,7 @@ namespace SequencerAndroid
         {
             // Same conversion as in the constructor, repeated so wave spacing follows a size
             // change.
-            _xOffsetWaveTypeScaled = Tools.RelToAbsW((double)_xOffsetWaveType / 800.0);
+            _xOffsetWaveTypeScaled = Tools.RelToAbsW(_xOffsetWaveType / 800.0);
             _oscillatorOffsetY = Tools.RelToAbsH(124.0 / 480);
             _oscillatorStartY = Tools.RelToAbsH(108.0 / 480);
 
@@ -2078,12 +2078,12 @@ namespace SequencerAndroid
         /// </summary>
         private void DrawEnvelope(SpriteBatch batch)
         {
-            float height = (float)_envelopeDisplayHeight;
-            float width = (float)_envelopeDisplayWidth;
+            float height = _envelopeDisplayHeight;
+            float width = _envelopeDisplayWidth;
             float envelopeDuration = _selectedChannel.Synthesizer.Envelope.Duration;
             float msToPixels = width / envelopeDuration;
-            float xOrigin = (float)_envelopeStartX;
-            float yOrigin = (float)_envelopeStartY;
+            float xOrigin = _envelopeStartX;
+            float yOrigin = _envelopeStartY;
 
             var envelopeColor = new Color(180, 180, 180, 255);
             var yValue = 0.0f;
@@ -2100,7 +2100,7 @@ namespace SequencerAndroid
             else
             {
                 xWidth1 = (float)(_selectedChannel.Synthesizer.Envelope.GateTime * msToPixels);
-                yValue = height * ((float)_selectedChannel.Synthesizer.Envelope.GateTime / (float)_selectedChannel.Synthesizer.Envelope.Attack);
+                yValue = height * ((float)_selectedChannel.Synthesizer.Envelope.GateTime / _selectedChannel.Synthesizer.Envelope.Attack);
             }
 
             Microsoft.Xna.Framework.Vector2 startPoint = new Microsoft.Xna.Framework.Vector2(xOrigin, yOrigin);

@@ -228,11 +228,11 @@ namespace SequencerAndroid
             {
                 if (time <= _attackTicks)
                 {
-                    return _gain * (1 - ((double)(_attackTicks - time) / (double)_attackTicks));
+                    return _gain * (1 - ((double)(_attackTicks - time) / _attackTicks));
                 }
                 else if (time <= _attackTicks + _decayTicks)
                 {
-                    return _gain * (1 - ((double)(time - _attackTicks) / (double)_decayTicks) * (1 - _sustain));
+                    return _gain * (1 - ((double)(time - _attackTicks) / _decayTicks) * (1 - _sustain));
                 }
                 else
                 {
@@ -241,7 +241,7 @@ namespace SequencerAndroid
             }
             else if (time <= _gateTimeTicks + _releaseTicks)
             {
-                return _gain * (_sustain * ((double)(_gateTimeTicks + _releaseTicks - time) / (double)_releaseTicks));
+                return _gain * (_sustain * ((double)(_gateTimeTicks + _releaseTicks - time) / _releaseTicks));
             }
             else
             {

@@ -64,7 +64,7 @@ namespace SequencerAndroid
 				index = (i + phaseInSamples) % tableSize;
 				switch (modulationType)
 				{
-					case ModulationType.Sine: v = (Math.Sin((double)index /(double)tableSize * Math.PI * 2) + 1) / 2;
+					case ModulationType.Sine: v = (Math.Sin((double)index / tableSize * Math.PI * 2) + 1) / 2;
 						break;
 					// The triangle ramps up from 0.5 to 1, falls to 0 and rises back to 0.5, so
 					// every segment stays within 0..1 before scaling.

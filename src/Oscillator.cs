@@ -245,7 +245,7 @@ namespace SequencerAndroid
 
         private double GetNextSquare()
         {
-            return GetNextSine() >= 0 ? Convert.ToSingle(1.0) : Convert.ToSingle(-1.0);
+            return GetNextSine() >= 0 ? 1.0 : -1.0;
         }
 
         public double GetNextValue(double time)
@@ -282,7 +282,7 @@ namespace SequencerAndroid
 
         public double Square(double time)
         {
-            return Sine(time) >= 0 ? Convert.ToSingle(1.0) : Convert.ToSingle(-1.0); 
+            return Sine(time) >= 0 ? 1.0 : -1.0; 
         }
 
         public double Sawtooth(double time)

@@ -726,7 +726,7 @@ namespace SequencerAndroid
 					
 					// The sound mode is copied only for channels with a synthesizer. Other
 					// channels keep the default mode of a new channel.
-					sequence.Channels [i].SoundMode = (SoundMode)Enum.ToObject (typeof(SoundMode), (int)this.Channels [i].SoundMode);
+					sequence.Channels [i].SoundMode = this.Channels [i].SoundMode;
 					sequence.Channels [i].Synthesizer = synth;
 				}
 				

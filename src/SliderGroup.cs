@@ -78,9 +78,9 @@ namespace SequencerAndroid
 			}
 
 			_sliderHeight = Tools.RelToAbsH(0.13333333333333333);	// 128 px
-			_sliderWidth = Tools.RelToAbsW((float)width/800d);
+			_sliderWidth = Tools.RelToAbsW(width/800d);
 			_xOffset = 316;
-			_xOffsetScaled = Tools.RelToAbsW((float)_xOffset/800d);
+			_xOffsetScaled = Tools.RelToAbsW(_xOffset/800d);
 			_imageScale = (width + 4) / 320f;
 			_nameOffsetX = Tools.RelToAbsW(0.03);
 			_nameOffsetY = Tools.RelToAbsH(0.020833333333333332);	// 20px medium, 20*2 + 12 (slider) > 64px

@@ -248,7 +248,7 @@ namespace SequencerAndroid
 			// Averaging over the active oscillators keeps the mix in the same range as one
 			// oscillator; when none are active the sum stays 0.0 and the division is skipped.
 			if (_activeOscillatorCount > 0)
-				_sampleValue /= (double)_activeOscillatorCount;
+				_sampleValue /= _activeOscillatorCount;
 
 			if (_amplitudeModulation)
 				_sampleValue += (_amplitudeModulationOscillator.Output * 2.0) * _sampleValue;

@@ -287,7 +287,7 @@ namespace SequencerAndroid
                 // The generator frequency is 44100 / 4096 ≈ 10.77 Hz, so one generator cycle at
                 // 44100 Hz lasts exactly 4096 samples, one table. A multiple such as * 3 puts
                 // three cycles in the table.
-                _tableGeneratorFrequency = _sampleRate / (double)WAVE_TABLE_SIZE;
+                _tableGeneratorFrequency = _sampleRate / WAVE_TABLE_SIZE;
                 _waveTableAreas = new Dictionary<WaveType, double[]>();
                 _waveTables = new Dictionary<WaveType, double[]>();
 
@@ -419,7 +419,7 @@ namespace SequencerAndroid
             secondOscillator.InitializeIncrementalBlock( 0 );
             // The ramp argument x rises by π/2048 per entry and reaches 2π at the end. tanh(x)
             // therefore fades in from 0 towards about 1.
-            double sineScale = Math.PI / ( (double)WAVE_TABLE_SIZE / 2.0 );
+            double sineScale = Math.PI / ( WAVE_TABLE_SIZE / 2.0 );
             double x = 0;
 
             for ( int i = 1; i <= WAVE_TABLE_SIZE; i++ )
@@ -563,7 +563,7 @@ namespace SequencerAndroid
         {
             double[] table = new double[_paddedWaveTableSize];
 
-            int transitionIndex = (int)( (double)WAVE_TABLE_SIZE / 15.0 );
+            int transitionIndex = (int)( WAVE_TABLE_SIZE / 15.0 );
             int saturationIndex = WAVE_TABLE_SIZE / 2;
             double increaseScale = 1.0 / 2048.0;
             double squareValue = -1.0;
@@ -596,8 +596,8 @@ namespace SequencerAndroid
             int stateTwoIndex = stateOneIndex * 2;
             int stateThreeIndex = stateOneIndex * 3;
 
-            double positiveIncrement = ( 1.0 / (double)stateOneIndex );
-            double negativeIncrement = 0.3333333 / (double)stateOneIndex;
+            double positiveIncrement = ( 1.0 / stateOneIndex );
+            double negativeIncrement = 0.3333333 / stateOneIndex;
             int state = 0;
 
             for ( int i = 0; i < WAVE_TABLE_SIZE; i++ )
@@ -605,16 +605,16 @@ namespace SequencerAndroid
                 switch ( state )
                 {
                     case 0:
-                        table[i] = positiveIncrement * (double)i;
+                        table[i] = positiveIncrement * i;
                         break;
                     case 1:
-                        table[i] = 1.0 - negativeIncrement * (double)( i - ( stateOneIndex ) );
+                        table[i] = 1.0 - negativeIncrement * ( i - stateOneIndex );
                         break;
                     case 2:
-                        table[i] = -0.666666 - negativeIncrement * (double)( i - ( stateTwoIndex ) );
+                        table[i] = -0.666666 - negativeIncrement * ( i - stateTwoIndex );
                         break;
                     case 3:
-                        table[i] = -1.0 + positiveIncrement * (double)( i - ( stateThreeIndex ) );
+                        table[i] = -1.0 + positiveIncrement * ( i - stateThreeIndex );
                         break;
                 }
 
@@ -750,7 +750,7 @@ namespace SequencerAndroid
             double volumeScale = volumeIncreaseScale;
 
             Oscillator sawOscillator = new Oscillator( "Sawtooth" );
-            sawOscillator.Frequency = _tableGeneratorFrequency * (int)( frequencyScale / 2 );
+            sawOscillator.Frequency = _tableGeneratorFrequency * ( frequencyScale / 2 );
             sawOscillator.WaveType = WaveType.Sawtooth;
             sawOscillator.InitializeIncrementalBlock( 0 );
 
@@ -1128,7 +1128,7 @@ namespace SequencerAndroid
             // the position inside that cycle. For example, with 1000 samples per LFO cycle and a
             // start index of 2500, the cycle starts at 2000 and the in-cycle position is 500,
             // which is phase 0.5.
-            _modulationPhaseStartIndex = Math.Floor( (double)( startIndex ) / _frequencyModulationOscillator.Oscillator.SamplesPerCycle ) * _frequencyModulationOscillator.Oscillator.SamplesPerCycle;
+            _modulationPhaseStartIndex = Math.Floor( startIndex / _frequencyModulationOscillator.Oscillator.SamplesPerCycle ) * _frequencyModulationOscillator.Oscillator.SamplesPerCycle;
             _modulationEndIndex = startIndex - _modulationPhaseStartIndex;
             _modulationPhase = _modulationEndIndex / _frequencyModulationOscillator.Oscillator.SamplesPerCycle;
             // The phase is in [0, 1), so the index is in 0..4095 and stays inside the area table.
@@ -1136,7 +1136,7 @@ namespace SequencerAndroid
             // The running sum at the table index is scaled by LFO samples per table entry. This
             // turns it into the integral of the LFO waveform, in samples, up to the LFO's current
             // phase.
-            _modulationScaledArea = WaveTableAreas[_frequencyModulationOscillator.WaveType][_modulationWaveTableIndex] * ( _frequencyModulationOscillator.Oscillator.SamplesPerCycle / (double)WAVE_TABLE_SIZE );
+            _modulationScaledArea = WaveTableAreas[_frequencyModulationOscillator.WaveType][_modulationWaveTableIndex] * ( _frequencyModulationOscillator.Oscillator.SamplesPerCycle / WAVE_TABLE_SIZE );
             // The offset is in cycles of this oscillator: the integrated LFO value times the base
             // phase increment, scaled by the modulation amount.
             _modulationOffset = _modulationScaledArea * _basePhaseIncrement * _frequencyModulationOscillator.Amount;

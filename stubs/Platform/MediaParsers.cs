@@ -18,7 +18,7 @@ namespace MediaParsers
             {
                 return 0;
             }
-            return (long)audioDataSize * 10000000L / AverageBytesPerSecond;
+            return audioDataSize * 10000000L / AverageBytesPerSecond;
         }
     }
 }
