@@ -198,8 +198,8 @@ namespace SequencerAndroid
         /// </summary>
         private void CalculateTempoVariables()
         {
-            _stepSizeMilliseconds = (int)(((60.0 / (double)_sequence.Tempo) * 1000.0) / 4.0);
-            _stepSizeBytes = (int)((float)_stepSizeMilliseconds * _settings.BytesPerMillisecond);
+            _stepSizeMilliseconds = (int)(((60.0 / _sequence.Tempo) * 1000.0) / 4.0);
+            _stepSizeBytes = (int)(_stepSizeMilliseconds * _settings.BytesPerMillisecond);
             _audioOffsetSize = _stepSizeBytes / 4;
         }
 
@@ -229,9 +229,9 @@ namespace SequencerAndroid
             {
                 if (!_initializedAudio)
                 {
-                    // Sample rate, mono and 16-bit here must agree with the StreamSettings values
+                    // Mono and 16-bit here must agree with the StreamSettings values
                     // set in the constructor, since all byte math is based on them.
-                    _audioTrackBufferSize = (int)AudioTrack.GetMinBufferSize(44100,
+                    _audioTrackBufferSize = AudioTrack.GetMinBufferSize(_settings.SampleRate,
                         ChannelOut.Mono,
                         Android.Media.Encoding.Pcm16bit);
 
@@ -244,7 +244,7 @@ namespace SequencerAndroid
                     }
 
                     _audioTrack = new AudioTrack(Android.Media.Stream.Music,
-                        44100,
+                        _settings.SampleRate,
                         ChannelConfiguration.Mono,
                         Android.Media.Encoding.Pcm16bit,
                         _audioTrackBufferSize,
@@ -257,7 +257,7 @@ namespace SequencerAndroid
                     InitializeWaveFormat();
                     _audioTime = new TimeSpan();
                     // Bytes for half a beat. At 120 BPM: 88200 * 0.25 = 22050.
-                    _settings.WriteBufferSize = (int)((double)_settings.ByteRate * ((60.0 / (double)this._sequence.Tempo) / 2f));
+                    _settings.WriteBufferSize = (int)(_settings.ByteRate * ((60.0 / this._sequence.Tempo) / 2f));
                     _equalizerQueue = new Queue<EqualizerFrame>();
 
                     // one hundredth of a second
@@ -266,7 +266,7 @@ namespace SequencerAndroid
                     _bufferSizeDuration = _waveFormat.AudioDurationFromBufferSize((uint)_audioTrackBufferSize);
                     // Duration of one track buffer in ticks. With 7056 bytes: 1000 / (88200 /
                     // 7056) = 80 ms, which is 800000 ticks.
-                    _sampleTime = new TimeSpan((long)(((1000.0 / ((double)_settings.ByteRate / (double)_audioTrackBufferSize)) * 10000.0)));
+                    _sampleTime = new TimeSpan((long)(((1000.0 / ((double)_settings.ByteRate / _audioTrackBufferSize)) * TimeSpan.TicksPerMillisecond)));
 
                     _sequenceStartTime = new TimeSpan();
                     // Holds one mix block: the buffer has /2 samples split into 8 blocks, so each
@@ -982,7 +982,7 @@ namespace SequencerAndroid
                 // that step.
                 if (_stepIndex == 1)
                 {
-                    _sequenceStartTime = new TimeSpan(_nextStepMilliseconds * 10000);
+                    _sequenceStartTime = new TimeSpan(_nextStepMilliseconds * TimeSpan.TicksPerMillisecond);
                     _lockShiftBack = false;
                 }
                 else if (_stepIndex == this.Sequence.LockLoop.StartStepIndex + 2
@@ -993,14 +993,14 @@ namespace SequencerAndroid
                     // After a loop jump, the start time is moved forward by the loop length.
                     // Example: steps 4..7 at 125 ms shift it by 500 ms.
                     _sequenceStartTime = _sequenceStartTime.Add(new TimeSpan(
-                        (long)(_stepSizeMilliseconds * (this.Sequence.LockLoop.EndStepIndex + 1 - this.Sequence.LockLoop.StartStepIndex) * 10000)));
+                        _stepSizeMilliseconds * (this.Sequence.LockLoop.EndStepIndex + 1 - this.Sequence.LockLoop.StartStepIndex) * TimeSpan.TicksPerMillisecond));
                 }
             }
             else
             {
                 if (_stepIndex == 1)
                 {
-                    _sequenceStartTime = new TimeSpan(_nextStepMilliseconds * 10000);
+                    _sequenceStartTime = new TimeSpan(_nextStepMilliseconds * TimeSpan.TicksPerMillisecond);
                 }
             }
         }

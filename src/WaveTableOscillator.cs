@@ -447,7 +447,7 @@ namespace SequencerAndroid
             secondOscillator.InitializeIncrementalBlock( 0 );
             // The ramp grows from 0 towards 1 across the table, so the first sine swells while the
             // second stays at a constant 0.3.
-            double increaseScale = 1.0 / 4096.0;
+            double increaseScale = 1.0 / WAVE_TABLE_SIZE;
             double x = 0;
 
             for ( int i = 1; i <= WAVE_TABLE_SIZE; i++ )
@@ -779,7 +779,7 @@ namespace SequencerAndroid
 
             // x falls from 0.5 to 0 across the table. Because the tremolo term (sin - 1) is never
             // positive, the dip can only pull the sine down, and less so over time.
-            double scale = ( -1.0 * 0.5 ) / 4096.0;
+            double scale = ( -1.0 * 0.5 ) / WAVE_TABLE_SIZE;
             double sineValue = 0.0;
             double x = 0.5;
             Oscillator tremoloOscillator = new Oscillator( "Sine" );
@@ -908,7 +908,7 @@ namespace SequencerAndroid
 
             double amplitudeScale = 1.0;
             // The gain falls from 1 towards 0 across the table over two square cycles.
-            double decreaseScale = -1.0 / 4096.0;
+            double decreaseScale = -1.0 / WAVE_TABLE_SIZE;
 
             for ( int i = 0; i < WAVE_TABLE_SIZE; i++ )
             {
