@@ -96,7 +96,6 @@ namespace SequencerAndroid
 		{
 			int n = isamp > osamp ? osamp : isamp;
 			double f;
-			double h;
 			
 			int i = 0;
 		
@@ -107,8 +106,7 @@ namespace SequencerAndroid
 				// _counter. For example, counter 3, offset 10 and 220 samples read slot 213. The
 				// feedback is inverted.
 				f += _buffer[(int)(_maxSamples + _counter - _lookupTable[Phase])%_maxSamples] * Decay * -1;
-				h = f * OutputGain;
-				obuf[i] = h;
+				obuf[i] = f * OutputGain;
 				
 				// The write comes after the read, so the tap never returns the sample just
 				// produced.
@@ -124,8 +122,7 @@ namespace SequencerAndroid
 				double f = input;
 				f *= InputGain;
 				f += _buffer[(int)(_maxSamples + _counter - _lookupTable[Phase])%_maxSamples] * Decay * -1;
-				double h = f*OutputGain;
-				_output = h;
+				_output = f*OutputGain;
 			
 				_buffer[_counter] = f;
 				_counter = (_counter+1) % _maxSamples;
@@ -143,10 +140,8 @@ namespace SequencerAndroid
 			int i = 0;
 			while(i < osamp && i < _fadeOut){
 				double f = 0;
-				double h = 0;
 				f += _buffer[(int)(_maxSamples + _counter - _lookupTable[Phase])%_maxSamples]* Decay * -1;
-				h = f*OutputGain;
-				obuf[i] = h;
+				obuf[i] = f*OutputGain;
 				
 				_buffer[_counter] = f;
 				_counter = (_counter+1) % _maxSamples;

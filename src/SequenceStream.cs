@@ -323,9 +323,8 @@ namespace SequencerAndroid
         private void StartAudioThread()
         {
             System.Threading.ThreadStart audioThreadStarter = new System.Threading.ThreadStart(PlayThread);
-            System.Threading.Thread audioThread = new System.Threading.Thread(audioThreadStarter);
-            audioThread.Start();
-            _audioThread = audioThread;
+            _audioThread = new System.Threading.Thread(audioThreadStarter);
+            _audioThread.Start();
         }
 
         /// <summary>
