@@ -2557,19 +2557,19 @@ namespace SequencerAndroid
         {
             if (!_dragGestureOccurred && _selectedSlider && _lastSelectedSlider != null)
             {
-                var yBaseX = _lastSelectedSlider.Parent.Size.Height / 2;
-                var yBaseXposX = 0;
+                var halfHeight = _lastSelectedSlider.Parent.Size.Height / 2;
+                var halfTop = 0;
 
                 if (_lastSelectedSlider.GroupIndex % 2 == 0)
                 {
-                    yBaseXposX = _lastSelectedSlider.Parent.Size.Y;
+                    halfTop = _lastSelectedSlider.Parent.Size.Y;
                 }
                 else
                 {
-                    yBaseXposX = _lastSelectedSlider.Parent.Size.Y + yBaseX;
+                    halfTop = _lastSelectedSlider.Parent.Size.Y + halfHeight;
                 }
 
-                if ((int)_lastSelectedSlider.Parent.ActivationPosition.Y - yBaseXposX > yBaseX / 2)
+                if ((int)_lastSelectedSlider.Parent.ActivationPosition.Y - halfTop > halfHeight / 2)
                 {
                     _lastSelectedSlider.Increment(1);
                 }

@@ -57,11 +57,11 @@ namespace SequencerAndroid
 		/// </summary>
 		public void StartChannelFilters()
 		{
-			int chorusThreads = 5;
-			int savedChorusThreads = _chorusFilter.ChorusCount;
-			_chorusFilter.ChorusCount = chorusThreads;
+			int chorusCount = 5;
+			int savedChorusCount = _chorusFilter.ChorusCount;
+			_chorusFilter.ChorusCount = chorusCount;
 			_chorusFilter.Start();
-			_chorusFilter.ChorusCount = savedChorusThreads;
+			_chorusFilter.ChorusCount = savedChorusCount;
 		}
 	}
 }

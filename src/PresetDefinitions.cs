@@ -79,7 +79,7 @@ namespace SequencerAndroid
                 InitializePresetBass1();
                 InitializePresetBass2();
                 InitializePresetBass3();
-                InitializePresetBase4();
+                InitializePresetBass4();
                 InitializePresetBeep1();
                 InitializePresetBeep2();
                 InitializePresetBell1();
@@ -1008,7 +1008,7 @@ namespace SequencerAndroid
         /// Registers under the name "Bass 4". The lookup key comes from Name, not from the method
         /// name.
         /// </summary>
-        private static void InitializePresetBase4() {
+        private static void InitializePresetBass4() {
             Preset p = new Preset()  {
                 Name = "Bass 4",
                 Oscillator1 = { Active = true, 
